@@ -88,7 +88,7 @@ namespace SupremaBiostation2Connector
 
                 for (int i = 0; i < numberOfRecords; i++)
                 {
-                    BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(log.ToInt32() + (i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
+                    BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(log.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
 
                     if (record.userID != 0)
                     {
@@ -503,9 +503,9 @@ namespace SupremaBiostation2Connector
                 for (int i = 0; i < numberOfFingers; i++)
                 {
                     checksum = 0;
-                    for (int j = i * TEMPLATE_SIZE * 2; j < TEMPLATE_SIZE * 2; j++)
+                    for (int j = i * TEMPLATE_SIZE * 2; j < (i + 1) * TEMPLATE_SIZE * 2; j++)
                     {
-                        checksum += templates[i];
+                        checksum += templates[j];
                     }
 
                     userItem.fingerChecksum[i] = (ushort)checksum;
@@ -663,7 +663,7 @@ namespace SupremaBiostation2Connector
  
                 for (int i = 0; i < userCount; i++)
                 {
-                    users[i] = (SupremaServer.BSSDK.BS2UserHdr)Marshal.PtrToStructure(new IntPtr(userItems.ToInt32() + (i * Marshal.SizeOf(typeof(SupremaServer.BSSDK.BS2UserHdr)))), typeof(SupremaServer.BSSDK.BS2UserHdr));
+                    users[i] = (SupremaServer.BSSDK.BS2UserHdr)Marshal.PtrToStructure(new IntPtr(userItems.ToInt64() + (i * Marshal.SizeOf(typeof(SupremaServer.BSSDK.BS2UserHdr)))), typeof(SupremaServer.BSSDK.BS2UserHdr));
  
                     templates = this.GetUserTemplates(users[i].ID, users[i].numOfFinger);
 
@@ -856,8 +856,18 @@ namespace SupremaBiostation2Connector
 
                 IntPtr ptrSysInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SupremaServer.BSSDK.BSSysInfoConfig)));
                 SupremaServer.BSSDK.BSSysInfoConfig sysInfo = new SupremaServer.BSSDK.BSSysInfoConfig();
+                int result = BSSDK.BS_ReadSysInfoConfig(_handle, ptrSysInfo);
+
+                if (result != 0)
+                {
+                    Marshal.FreeHGlobal(ptrSysInfo);
+                    throw new Exception();
+                }
+
                 sysInfo = (SupremaServer.BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(ptrSysInfo, typeof(SupremaServer.BSSDK.BSSysInfoConfig));
                 Marshal.FreeHGlobal(ptrSysInfo);
+
+                version = Encoding.ASCII.GetString(sysInfo.firmwareVersion).TrimEnd('\0');
 
                 return version;
             }
@@ -911,7 +921,7 @@ namespace SupremaBiostation2Connector
                 do
                 {
                     result = 0;
-                    IntPtr currentptrLogs = new IntPtr(ptrLogs.ToInt32() + (logIndex * Marshal.SizeOf(typeof(SupremaServer.BSSDK.BSLogRecordEx))));
+                    IntPtr currentptrLogs = new IntPtr(ptrLogs.ToInt64() + (logIndex * Marshal.SizeOf(typeof(SupremaServer.BSSDK.BSLogRecordEx))));
                     if (logIndex == 0)
                     {
                         result = BSSDK.BS_ReadLogEx(_handle, 0, 0, ref numberOfLogs, currentptrLogs);
@@ -935,7 +945,7 @@ namespace SupremaBiostation2Connector
 
                 for (int i = 0; i < logIndex; i++)
                 {
-                    SupremaServer.BSSDK.BSLogRecordEx log = (SupremaServer.BSSDK.BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(ptrLogs.ToInt32() + (i * Marshal.SizeOf(typeof(SupremaServer.BSSDK.BSLogRecordEx)))), typeof(SupremaServer.BSSDK.BSLogRecordEx));
+                    SupremaServer.BSSDK.BSLogRecordEx log = (SupremaServer.BSSDK.BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(ptrLogs.ToInt64() + (i * Marshal.SizeOf(typeof(SupremaServer.BSSDK.BSLogRecordEx)))), typeof(SupremaServer.BSSDK.BSLogRecordEx));
 
                     if (log.userID > 0 && log.userID < 0x7FFFFFFF)
                     {
@@ -1065,6 +1075,7 @@ namespace SupremaBiostation2Connector
         {
             try
             {
+                this._realTimeLog.Start();
                 return true;
             }
             catch
@@ -1084,6 +1095,7 @@ namespace SupremaBiostation2Connector
         {
             try
             {
+                this._realTimeLog.Stop();
                 return true;
             }
             catch
