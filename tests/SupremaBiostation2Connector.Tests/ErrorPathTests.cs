@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Linq;
-using DeviceConnections;
 using SupremaServer;
 using Xunit;
 
