@@ -31,7 +31,7 @@ Console.WriteLine("Enroll 2 Bob, card 100002: " + connector.SetCompleteUserInfo(
 
 foreach (DataRow user in connector.GetAllUserInfo().Rows)
 {
-    Console.WriteLine("User " + user["EnrollNumber"] + ": " + user["Name"].ToString().TrimEnd('\0') + ", card " + user["CardNumber"]
+    Console.WriteLine("User " + user["EnrollNumber"] + ": " + user["Name"] + ", card " + user["CardNumber"]
                       + ", " + ((DataTable)user["FingerPrints"]).Rows.Count + " fingerprints");
 }
 

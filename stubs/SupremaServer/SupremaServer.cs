@@ -76,11 +76,11 @@ namespace SupremaServer
                 duress = new byte[10], reserved = new byte[2], fingerType = new byte[10], reserved1 = new byte[2],
                 fingerChecksum = new uint[10], faceChecksum = new uint[5], reserved2 = new uint[10],
                 numOfFinger = (ushort)numberOfFingers, disabled = (byte)(enabled ? 0 : 1), adminLevel = (byte)privilege,
-                cardID = RFIDCardnumber, customID = (byte)cardCustomID, accessGroupMask = 0xffffffff
+                cardID = RFIDCardnumber, customID = (byte)cardCustomID, accessGroupMask = 0xffffff00 | (byte)scheduleGroup
             };
             byte[] nameBytes = Encoding.Unicode.GetBytes(name);
             Buffer.BlockCopy(nameBytes, 0, user.name, 0, nameBytes.Length);
-            byte[] passwordBytes = Encoding.ASCII.GetBytes(password.ToString());
+            byte[] passwordBytes = Encoding.Unicode.GetBytes(password.ToString());
             Buffer.BlockCopy(passwordBytes, 0, user.password, 0, passwordBytes.Length);
             Device.At(ip).Enroll(user, templates);
             return true;
@@ -127,7 +127,7 @@ namespace SupremaServer
         {
             Device device = Device.At(ip);
             if (!device.Users.TryGetValue((uint)enrollNumber, out var user)) return false;
-            user.Header.accessGroupMask = 1 << 24;
+            user.Header.accessGroupMask = (user.Header.accessGroupMask & ~(0xffu << (8 * userGroup))) | ((uint)Convert.ToByte(idGroup) << (8 * userGroup));
             device.Users[user.Header.ID] = user;
             return true;
         }

@@ -15,7 +15,7 @@ namespace SupremaBiostation2Connector.Tests
     {
         private static int Seconds(DateTime date) => (int)(date - new DateTime(1970, 1, 1)).TotalSeconds;
 
-        private static uint Checksum(byte[] templates, int finger) => (ushort)templates.Skip(finger * 768).Take(768).Sum(b => b);
+        private static uint Checksum(byte[] templates, int finger) => (uint)templates.Skip(finger * 768).Take(768).Sum(b => b);
 
         internal static Hashtable Week()
         {
@@ -95,6 +95,8 @@ namespace SupremaBiostation2Connector.Tests
             var (header, stored) = Terminal.Users[5];
             Assert.Equal(templates, stored);
             Assert.Equal("Ana", new string(header.name.Select(c => (char)c).ToArray()).TrimEnd('\0'));
+            Assert.Equal("1234", new string(header.password.Select(c => (char)c).ToArray()).TrimEnd('\0'));
+            Assert.Equal((0xffffffffu, 0xffffff02u), (header.accessGroupMask, Terminal.Users[6].Header.accessGroupMask));
             Assert.Equal((900005u, 3, 1, 0), (header.cardID, (int)header.customID, (int)header.adminLevel, (int)header.disabled));
             Assert.Equal(new[] { Checksum(templates, 0), Checksum(templates, 1), 0u }, header.fingerChecksum.Take(3));
             Assert.Equal(1, Terminal.Users[6].Header.disabled);
@@ -105,10 +107,12 @@ namespace SupremaBiostation2Connector.Tests
         public void GetUserInfoReadsTheUserWithTemplates()
         {
             var connector = Connect();
-            connector.SetCompleteUserInfo(5, "Ana", 1234, true, 0, 900005, 2, Fingers(2, 3), 3, null);
+            connector.SetCompleteUserInfo(5, "Ana", 1234, false, 1, 900005, 2, Fingers(2, 3), 3, null);
 
             DataRow user = connector.GetUserInfo(5).Rows.Cast<DataRow>().Single();
             Assert.Equal((5u, "900005", 3), ((uint)user["EnrollNumber"], (string)user["CardNumber"], (int)user["DoorsGrantAccess"]));
+            Assert.Equal("Ana", (string)user["Name"]);
+            Assert.Equal((1, false), ((int)user["Privilege"], (bool)user["Enabled"]));
             Assert.Equal(Fingers(2, 3), FingerBytes(user));
         }
 
@@ -116,13 +120,14 @@ namespace SupremaBiostation2Connector.Tests
         public void GetAllUserInfoReadsEveryUserWithFingerprints()
         {
             var connector = Connect();
-            connector.SetCompleteUserInfo(5, "Ana", 1, true, 0, 900005, 2, Fingers(2, 3), 0, null);
+            connector.SetCompleteUserInfo(5, "Ana", 1, true, 1, 900005, 2, Fingers(2, 3), 0, null);
             connector.SetCompleteUserInfo(6, "Rui", 2, false, 0, 900006, 1, Fingers(1, 5), 0, null);
 
             foreach (DataTable users in new[] { connector.GetAllUserInfo(), connector.GetAllUserInfo(true, false, false) })
             {
                 var rows = users.Rows.Cast<DataRow>().ToArray();
-                Assert.Equal(new[] { "Ana", "Rui" }, rows.Select(user => ((string)user["Name"]).TrimEnd('\0')));
+                Assert.Equal(new[] { "Ana", "Rui" }, rows.Select(user => (string)user["Name"]), StringComparer.Ordinal);
+                Assert.Equal(new[] { 1, 0 }, rows.Select(user => (int)user["Privilege"]));
                 Assert.Equal(new[] { true, false }, rows.Select(user => (bool)user["Enabled"]));
                 Assert.Equal(new[] { "900005", "900006" }, rows.Select(user => (string)user["CardNumber"]));
                 Assert.Equal(Fingers(2, 3), FingerBytes(rows[0]));
@@ -147,7 +152,8 @@ namespace SupremaBiostation2Connector.Tests
             connector.SetCompleteUserInfo(5, "Ana", 1, true, 0, 900005, 2, Fingers(2, 3), 0, null);
 
             Assert.True(connector.SetUserGroup(5, "1", 0));
-            Assert.Equal(1u << 24, Terminal.Users[5].Header.accessGroupMask);
+            Assert.True(connector.SetUserGroup(5, "7", 2));
+            Assert.Equal(0xff07ff01u, Terminal.Users[5].Header.accessGroupMask);
             Assert.Equal(Fingers(2, 3), Terminal.Users[5].Templates);
         }
 

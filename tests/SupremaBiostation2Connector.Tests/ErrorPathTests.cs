@@ -28,8 +28,9 @@ namespace SupremaBiostation2Connector.Tests
             Assert.Null(connector.GetGeneralLogData(false, DateTime.Now, DateTime.Now));
             Assert.Equal("", connector.FirmwareVersion());
             Assert.False(connector.ClearLog(false, DateTime.Now, DateTime.Now));
+            Assert.False(connector.UnlockDoor(300, 0));
             Assert.Equal(new[] { "Error setting the time", "Error reading the users", "Error reading the log",
-                                 "Error reading the firmware version", "Error clearing the logs" }, Errors);
+                                 "Error reading the firmware version", "Error clearing the logs", "Error opening the door" }, Errors);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace SupremaBiostation2Connector.Tests
             Assert.Equal("Ana", connector.GetAllUserInfo().Rows.Cast<DataRow>().Single()["Name"]);
 
             Assert.True(connector.SetUserGroup(5, "1", 0));
-            Assert.Equal(1u << 24, terminal.Users[5].Header.accessGroupMask);
+            Assert.Equal(0xffffff01u, terminal.Users[5].Header.accessGroupMask);
 
             terminal.Identify(5, 2);
             Assert.Equal("5", connector.GetGeneralLogData(false, DateTime.Now, DateTime.Now).Rows.Cast<DataRow>().Single()["EnrollNumber"]);

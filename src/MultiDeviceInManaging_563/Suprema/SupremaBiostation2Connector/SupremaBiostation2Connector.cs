@@ -98,6 +98,8 @@ namespace SupremaBiostation2Connector
                             , Convert.ToInt32(record.userID), Convert.ToInt32(record.eventType), dtEventDate, 1, "-1", "-1", Convert.ToInt32(record.tnaEvent), -1));
                     }
                 }
+
+                Marshal.FreeHGlobal(log);
             }
             catch (Exception ex)
             {
@@ -508,7 +510,7 @@ namespace SupremaBiostation2Connector
                         checksum += templates[j];
                     }
 
-                    userItem.fingerChecksum[i] = (ushort)checksum;
+                    userItem.fingerChecksum[i] = (uint)checksum;
                     userItem.duress[i] = 0;
                 }
 
@@ -544,12 +546,12 @@ namespace SupremaBiostation2Connector
                     userItem.customID = 0;
                 }
 
-                userItem.accessGroupMask = 0xffffffff; // for BioStation 2 (no master device)
+                userItem.accessGroupMask = 0xffffff00 | (byte)scheduleGroup; // for BioStation 2 (no master device)
 
                 try
                 {
                     userItem.password = new ushort[16];
-                    byte[] pwdBytes = Encoding.Default.GetBytes(password.ToString());
+                    byte[] pwdBytes = Encoding.Unicode.GetBytes(password.ToString());
                     Buffer.BlockCopy(pwdBytes, 0, userItem.password, 0, pwdBytes.Length);
                 }
                 catch (Exception ex)
@@ -669,11 +671,11 @@ namespace SupremaBiostation2Connector
 
                     int isAdmin = 0;
 
-                    if (users[i].securityLevel == 241)
+                    if (users[i].adminLevel == 0)
                     {
                         isAdmin = 0;
                     }
-                    else if (users[i].securityLevel == 240)
+                    else if (users[i].adminLevel == 1)
                     {
                         isAdmin = 1;
  
@@ -696,7 +698,7 @@ namespace SupremaBiostation2Connector
                     byte[] nameBytes = new byte[users[i].name.Length * 2];
                     Buffer.BlockCopy(users[i].name, 0, nameBytes, 0, nameBytes.Length);
 
-                    employees.Rows.Add(users[i].ID, Encoding.Unicode.GetString(nameBytes), group, isAdmin, !Convert.ToBoolean(users[i].disabled), users[i].cardID.ToString(), templates.Copy(), true, doorsGrantAccess, new DataTable(), new DataTable());
+                    employees.Rows.Add(users[i].ID, Encoding.Unicode.GetString(nameBytes).TrimEnd('\0'), group, isAdmin, !Convert.ToBoolean(users[i].disabled), users[i].cardID.ToString(), templates.Copy(), true, doorsGrantAccess, new DataTable(), new DataTable());
                 }
  
                 Marshal.FreeHGlobal(userItems);
@@ -824,7 +826,10 @@ namespace SupremaBiostation2Connector
             }
 
 
-            employees.Rows.Add(user.ID, "", "", (int)user.securityLevel, true, user.cardID.ToString(), templates.Copy(), true, doorsGrantAccess, new DataTable(), new DataTable());
+            byte[] nameBytes = new byte[user.name.Length * 2];
+            Buffer.BlockCopy(user.name, 0, nameBytes, 0, nameBytes.Length);
+
+            employees.Rows.Add(user.ID, Encoding.Unicode.GetString(nameBytes).TrimEnd('\0'), "", (int)user.adminLevel, !Convert.ToBoolean(user.disabled), user.cardID.ToString(), templates.Copy(), true, doorsGrantAccess, new DataTable(), new DataTable());
 
             return employees;
         }
@@ -905,6 +910,8 @@ namespace SupremaBiostation2Connector
                 int numberOfLogs = 0;
                 int logIndex = 0;
                 int numberOfLogsToRead = 21845;
+
+                this.StopRealTimeReads();
 
                 DataTable logs = AccessUtils.AccessUtils.GenerateGeneralLogTable();
 
@@ -1133,6 +1140,9 @@ namespace SupremaBiostation2Connector
                     try
                     {
                         int result = BSSDK.BS_RelayControlEx(_handle, 0, 0, false);
+
+                        if (result != 0)
+                            throw (new Exception());
 
                         tDelayTime.Start();
 
@@ -1375,7 +1385,7 @@ namespace SupremaBiostation2Connector
 
                 SupremaServer.BSSDK.BS2UserHdr user = (SupremaServer.BSSDK.BS2UserHdr)Marshal.PtrToStructure(ptrUserHeader, typeof(SupremaServer.BSSDK.BS2UserHdr));
 
-                user.accessGroupMask = 1 << 24;
+                user.accessGroupMask = (user.accessGroupMask & ~(0xffu << (8 * userGroup))) | ((uint)Convert.ToByte(idGroup) << (8 * userGroup));
 
                 Marshal.FreeHGlobal(ptrUserHeader);
 
