@@ -80,8 +80,6 @@ namespace SupremaBiostation2Connector
             {
                 IntPtr log = Marshal.AllocHGlobal(128 * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
 
-                BSSDK.BSLogRecord[] data = new BSSDK.BSLogRecord[128];
-
                 int numberOfRecords = 0;
 
                 int result = BSSDK.BS_ReadLogCache(_handle, ref numberOfRecords, log);
@@ -464,7 +462,6 @@ namespace SupremaBiostation2Connector
                 StopRealTimeReads();
                 System.Threading.Thread.Sleep(200);
 
-                byte[] templateData = new byte[BS_MAX_TEMPLATE_PER_USER * TEMPLATE_SIZE];
                 if (templates.Length == 0)
                     templates = new byte[TEMPLATE_SIZE * 2];
 
@@ -693,7 +690,6 @@ namespace SupremaBiostation2Connector
                     }
  
                     string group = "";
-                    group = group.Replace("\0", string.Empty);
 
                     byte[] nameBytes = new byte[users[i].name.Length * 2];
                     Buffer.BlockCopy(users[i].name, 0, nameBytes, 0, nameBytes.Length);
@@ -1827,7 +1823,6 @@ namespace SupremaBiostation2Connector
         {
             try
             {
-                String stringTemplate = String.Empty;
                 byte[] templateBuffer = new byte[TEMPLATE_SIZE];
                 byte[] tempBuffer = new byte[TEMPLATE_SIZE * 2];
                 int result = 0;
@@ -1877,7 +1872,6 @@ namespace SupremaBiostation2Connector
 
                 }
 
-                String stringTemplate = String.Empty;
                 byte[] templateBuffer = new byte[TEMPLATE_SIZE];
                 int result = 0;
 
